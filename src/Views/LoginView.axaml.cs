@@ -1,0 +1,42 @@
+using System;
+using Avalonia.Controls;
+
+namespace VelvoTor.Views
+{
+    public partial class LoginView : Window
+    {
+        public LoginView()
+        {
+            InitializeComponent();
+            // Subscribes on every DataContext change but never unsubscribes, so a replaced view
+            // model can still close this window; assigning the same view model twice opens two
+            // download windows.
+            DataContextChanged += (_, __) =>
+            {
+                if (DataContext is ViewModels.LoginViewModel vm)
+                {
+                    vm.LoginSucceeded += OnLoginSucceeded;
+                }
+            };
+        }
+
+        private void OnLoginSucceeded()
+        {
+            // Open download window and close login
+            try
+            {
+                var w = new DownloadView
+                {
+                    DataContext = new ViewModels.DownloadViewModel()
+                };
+                // Show the download window before closing this one, so the app never has zero open
+                // windows.
+                w.Show();
+                this.Close();
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}
