@@ -6,7 +6,11 @@ internal static class AppConstants
     public const string SingleInstanceMutexName = "Global\\VelvoTor_SingleInstance_Mutex";
 
     // API & services externes
-    public const string ApiLoginUrl       = "https://gateway.game-portal.example/api/auth/launcher/login";
+    // Gateway part of the API addresses; VELVOTOR_GATEWAY_URL (e.g. http://127.0.0.1:5080) overrides it.
+    private static string GatewayUrl =>
+        System.Environment.GetEnvironmentVariable("VELVOTOR_GATEWAY_URL")?.TrimEnd('/') ?? "https://gateway.game-portal.example";
+    public static string ApiLoginUrl      => GatewayUrl + "/api/auth/launcher/login";
+    public static string ServersUrl       => GatewayUrl + "/api/launcher/servers";
     public const string ConnectedCountUrl = "https://gateway.game-portal.example/api/auth/get-connected";
     public const string VoteApiUrl        = "https://gateway.game-portal.example/api/vote/last-vote";
     public const string UpdateCheckUrl    = "https://cdn.game-portal.example/launcher-version.json";

@@ -1,5 +1,6 @@
 using System;
 using Avalonia.Controls;
+using Avalonia.Input;
 
 namespace VelvoTor.Views
 {
@@ -36,6 +37,26 @@ namespace VelvoTor.Views
             }
             catch (Exception)
             {
+            }
+        }
+
+        private void OnForgotPasswordPressed(object? sender, PointerPressedEventArgs e) => OpenUrl(AppConstants.ForgotPasswordUrl);
+
+        private void OnRegisterPressed(object? sender, PointerPressedEventArgs e) => OpenUrl(AppConstants.RegisterUrl);
+
+        private static void OpenUrl(string url)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                {
+                    FileName = url,
+                    UseShellExecute = true
+                });
+            }
+            catch
+            {
+                // Ignore link opening errors
             }
         }
     }

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Text.Json;
+
+namespace VelvoTor.Services;
+
+/// <summary>
+/// Sauvegarde de la connexion dans ApplicationData/VelvoTor/config.json.
+/// </summary>
+public static class StorageService
+{
+    private static string ConfigPath => Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+        AppConstants.StorageFolderName,
+        AppConstants.ConfigFileName);
+
+    /// <summary>
+    /// Retourne la connexion sauvegardée, ou null si aucune ou illisible.
+    /// </summary>
+    public static UserConfig? Load()
+    {
+        try
+        {
+            if (!File.Exists(ConfigPath))
+                return null;
+            return JsonSerializer.Deserialize<UserConfig>(File.ReadAllText(ConfigPath));
+        }
+        catch (Exception ex)
+        {
+            LoggingService.Warning("Lecture de la configuration impossible: " + ex.Message);
+            return null;
+        }
+    }
+
+    public static void Save(UserConfig config)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath)!);
+        File.WriteAllText(ConfigPath, JsonSerializer.Serialize(config));
+    }
+
+    public static void Delete()
+    {
+        if (File.Exists(ConfigPath))
+            File.Delete(ConfigPath);
+    }
+}
