@@ -53,10 +53,7 @@ public static class InstallationService
     /// <summary>
     /// Dossier d'installation d'un serveur : ApplicationData/VelvoTor/{Id}.
     /// </summary>
-    public static string GetInstallPath(ServerInfo server) => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-        AppConstants.StorageFolderName,
-        server.Id);
+    public static string GetInstallPath(ServerInfo server) => Path.Combine(StorageService.DataFolder, server.Id);
 
     public static bool IsServerInstalled(ServerInfo server) =>
         File.Exists(Path.Combine(GetInstallPath(server), GameExecutable));

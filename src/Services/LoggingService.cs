@@ -11,7 +11,7 @@ public static class LoggingService
     private static readonly object _lock = new();
 
     public static string LogFolder => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
         AppConstants.LogFolderName,
         AppConstants.LogSubFolder);
 

@@ -9,10 +9,14 @@ namespace VelvoTor.Services;
 /// </summary>
 public static class StorageService
 {
-    private static string ConfigPath => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-        AppConstants.StorageFolderName,
-        AppConstants.ConfigFileName);
+    /// <summary>
+    /// ApplicationData/VelvoTor ; Create, car GetFolderPath rend "" pour un dossier absent.
+    /// </summary>
+    public static string DataFolder => Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
+        AppConstants.StorageFolderName);
+
+    private static string ConfigPath => Path.Combine(DataFolder, AppConstants.ConfigFileName);
 
     /// <summary>
     /// Retourne la connexion sauvegardée, ou null si aucune ou illisible.

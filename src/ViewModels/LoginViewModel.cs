@@ -51,7 +51,7 @@ public class LoginViewModel : ReactiveObject
     {
         if (string.IsNullOrWhiteSpace(Username) || string.IsNullOrWhiteSpace(Password))
         {
-            ErrorMessage = "Veuillez saisir votre nom de compte et votre mot de passe.";
+            ErrorMessage = "Veuillez remplir tous les champs.";
             return;
         }
 

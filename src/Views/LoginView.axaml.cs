@@ -30,6 +30,13 @@ namespace VelvoTor.Views
                 {
                     DataContext = new ViewModels.DownloadViewModel()
                 };
+                // The download window becomes MainWindow, the owner that ErrorPopupService gives its
+                // dialogs, as OnLogout makes the login window MainWindow.
+                if (Avalonia.Application.Current?.ApplicationLifetime is
+                    Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop)
+                {
+                    desktop.MainWindow = w;
+                }
                 // Show the download window before closing this one, so the app never has zero open
                 // windows.
                 w.Show();
