@@ -1,0 +1,130 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Thrift;
+using Thrift.Protocol;
+using Thrift.Protocol.Entities;
+using Thrift.Protocol.Utilities;
+using Thrift.Transport;
+using Thrift.Transport.Client;
+using VelvoTor.Models;
+using VelvoTor.Services;
+using VelvoTor.Services.Thrift;
+using Xunit;
+
+namespace VelvoTor.Tests;
+
+public class ZaapTests
+{
+    private const string Token = "saved-token-0123";
+
+    /// <summary>Installs the stand-in's client for a server of its own, then launches it.</summary>
+    private static async Task<(bool Launched, List<string> Stages, string GameLog)> InstallAndLaunchAsync()
+    {
+        TestEnvironment.UsePortal();
+        StorageService.Save(new UserConfig { Username = "joueur", Token = Token });
+        var server = (await ServerConfig.GetServersAsync())[0];
+        server.Id = "zaap-test";
+        Assert.True((await InstallationService.InstallServerAsync(server, null, null)).Success);
+        var game = Path.Combine(InstallationService.GetInstallPath(server), "Dofus.exe");
+        File.SetUnixFileMode(game, File.GetUnixFileMode(game) | UnixFileMode.UserExecute);
+
+        var gameLog = Path.Combine(LoggingService.LogFolder, "dofus.log");
+        File.Delete(gameLog);
+        var stages = new List<string>();
+        var launched = await InstallationService.LaunchGameAsync(server, (_, stage, _) => stages.Add(stage));
+        await TestEnvironment.WaitUntil(() => File.Exists(gameLog) && File.ReadAllText(gameLog).Contains("token:"));
+        return (launched, stages, File.ReadAllText(gameLog));
+    }
+
+    private static int ServedPort()
+    {
+        var log = File.ReadAllText(Directory.GetFiles(LoggingService.LogFolder, "launcher_*.log").Single());
+        return int.Parse(Regex.Matches(log, @"Serveur Zaap à l'écoute sur 127\.0\.0\.1:(\d+)")[^1].Groups[1].Value);
+    }
+
+    /// <summary>Calls a method with string and i32 arguments; returns field 0 or field 1's ErrorCode.</summary>
+    private static async Task<(string? Value, ErrorCode? Error)> CallAsync(string method, params object[] args)
+    {
+        using var transport = new TBufferedTransport(new TSocketTransport(IPAddress.Loopback, ServedPort(), new TConfiguration()));
+        var ct = CancellationToken.None;
+        await transport.OpenAsync(ct);
+        using var protocol = new TBinaryProtocol(transport);
+
+        await protocol.WriteMessageBeginAsync(new TMessage(method, TMessageType.Call, 7), ct);
+        await protocol.WriteStructBeginAsync(new TStruct(method + "_args"), ct);
+        short id = 1;
+        foreach (var arg in args)
+        {
+            await protocol.WriteFieldBeginAsync(new TField("", arg is string ? TType.String : TType.I32, id++), ct);
+            if (arg is string text)
+                await protocol.WriteStringAsync(text, ct);
+            else
+                await protocol.WriteI32Async((int)arg, ct);
+            await protocol.WriteFieldEndAsync(ct);
+        }
+        await protocol.WriteFieldStopAsync(ct);
+        await protocol.WriteStructEndAsync(ct);
+        await protocol.WriteMessageEndAsync(ct);
+        await transport.FlushAsync(ct);
+
+        var reply = await protocol.ReadMessageBeginAsync(ct);
+        Assert.Equal(TMessageType.Reply, reply.Type);
+        Assert.Equal(7, reply.SeqID);
+        string? value = null;
+        ErrorCode? error = null;
+        await protocol.ReadStructBeginAsync(ct);
+        for (var field = await protocol.ReadFieldBeginAsync(ct); field.Type != TType.Stop; field = await protocol.ReadFieldBeginAsync(ct))
+        {
+            if (field.ID == 0)
+            {
+                value = await protocol.ReadStringAsync(ct);
+                continue;
+            }
+            await protocol.ReadStructBeginAsync(ct);
+            for (var inner = await protocol.ReadFieldBeginAsync(ct); inner.Type != TType.Stop; inner = await protocol.ReadFieldBeginAsync(ct))
+            {
+                if (inner.ID == 1)
+                    error = (ErrorCode)await protocol.ReadI32Async(ct);
+                else
+                    await TProtocolUtil.SkipAsync(protocol, inner.Type, ct);
+            }
+        }
+        return (value, error);
+    }
+
+    [Fact]
+    public async Task LaunchedGameGetsTheSavedTokenThroughZaap()
+    {
+        var (launched, stages, gameLog) = await InstallAndLaunchAsync();
+
+        Assert.True(launched);
+        Assert.Equal("zaap", stages[0]);
+        Assert.Matches(@"session: [0-9a-f]{32}", gameLog);
+        Assert.Contains("user: {\"username\":\"joueur\"}", gameLog);
+        Assert.Contains($"token: {Token}", gameLog);
+    }
+
+    [Fact]
+    public async Task ZaapCallsAnswerWithTheContractsErrorCodes()
+    {
+        await InstallAndLaunchAsync();
+
+        Assert.Equal(ErrorCode.AUTH_FAILED, (await CallAsync("connect", "dofus", "main", 1, "not-a-launch-hash")).Error);
+        Assert.Equal(ErrorCode.AUTH_FAILED, (await CallAsync("auth_getGameToken", "unknown-session", 1)).Error);
+        Assert.Equal(ErrorCode.SETTINGS_KEY_NOT_FOUND, (await CallAsync("settings_get", "s", "missing.key")).Error);
+
+        Assert.Null((await CallAsync("settings_set", "s", "language", "fr")).Error);
+        Assert.Equal(("fr", (ErrorCode?)null), await CallAsync("settings_get", "s", "language"));
+
+        StorageService.Delete();
+        Assert.Equal(ErrorCode.USER_INFO_UNAVAILABLE, (await CallAsync("userInfo_get", "s")).Error);
+    }
+
+    [Fact]
+    public async Task LaunchFailsWhenTheClientCannotStart()
+    {
+        var server = new ServerInfo { Id = "not-installed", Name = "Absent" };
+
+        Assert.False(await InstallationService.LaunchGameAsync(server, null));
+    }
+}
