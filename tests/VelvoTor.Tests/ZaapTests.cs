@@ -1,5 +1,9 @@
 using System.Net;
 using System.Text.RegularExpressions;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using AvaloniaWebView;
 using Thrift;
 using Thrift.Protocol;
 using Thrift.Protocol.Entities;
@@ -9,6 +13,7 @@ using Thrift.Transport.Client;
 using VelvoTor.Models;
 using VelvoTor.Services;
 using VelvoTor.Services.Thrift;
+using VelvoTor.Views;
 using Xunit;
 
 namespace VelvoTor.Tests;
@@ -55,9 +60,11 @@ public class ZaapTests
         short id = 1;
         foreach (var arg in args)
         {
-            await protocol.WriteFieldBeginAsync(new TField("", arg is string ? TType.String : TType.I32, id++), ct);
+            await protocol.WriteFieldBeginAsync(new TField("", arg switch { string => TType.String, OverlayPosition => TType.Struct, _ => TType.I32 }, id++), ct);
             if (arg is string text)
                 await protocol.WriteStringAsync(text, ct);
+            else if (arg is OverlayPosition pos)
+                await WritePositionAsync(protocol, pos, ct);
             else
                 await protocol.WriteI32Async((int)arg, ct);
             await protocol.WriteFieldEndAsync(ct);
@@ -77,7 +84,7 @@ public class ZaapTests
         {
             if (field.ID == 0)
             {
-                value = await protocol.ReadStringAsync(ct);
+                value = field.Type == TType.Bool ? (await protocol.ReadBoolAsync(ct)).ToString() : await protocol.ReadStringAsync(ct);
                 continue;
             }
             await protocol.ReadStructBeginAsync(ct);
@@ -90,6 +97,20 @@ public class ZaapTests
             }
         }
         return (value, error);
+    }
+
+    private static async Task WritePositionAsync(TProtocol protocol, OverlayPosition pos, CancellationToken ct)
+    {
+        await protocol.WriteStructBeginAsync(new TStruct("OverlayPosition"), ct);
+        short id = 1;
+        foreach (var value in new[] { pos.PosX, pos.PosY, pos.Width, pos.Height })
+        {
+            await protocol.WriteFieldBeginAsync(new TField("", TType.I32, id++), ct);
+            await protocol.WriteI32Async(value, ct);
+            await protocol.WriteFieldEndAsync(ct);
+        }
+        await protocol.WriteFieldStopAsync(ct);
+        await protocol.WriteStructEndAsync(ct);
     }
 
     [Fact]
@@ -118,6 +139,27 @@ public class ZaapTests
 
         StorageService.Delete();
         Assert.Equal(ErrorCode.USER_INFO_UNAVAILABLE, (await CallAsync("userInfo_get", "s")).Error);
+    }
+
+    [AvaloniaFact]
+    public async Task OpenOverlayAndPayArticleOpenABrowserWindowAtTheGivenPosition()
+    {
+        var (_, _, gameLog) = await InstallAndLaunchAsync();
+        var session = Regex.Match(gameLog, @"session: ([0-9a-f]{32})").Groups[1].Value;
+        var opened = new List<BrowserWindow>();
+        using var _ = Window.WindowOpenedEvent.AddClassHandler<BrowserWindow>((window, _) => opened.Add(window));
+
+        var overlay = new OverlayPosition { PosX = 40, PosY = 60, Width = 900, Height = 600 };
+        Assert.Equal(("True", (ErrorCode?)null), await CallAsync("openOverlay", session, "https://game-portal.example/news", overlay));
+        var shop = new OverlayPosition { PosX = 120, PosY = 80, Width = 1000, Height = 700 };
+        Assert.Equal(("True", (ErrorCode?)null), await CallAsync("payArticle", session, "shop-key", 42, shop));
+
+        Assert.Equal(2, opened.Count);
+        Assert.Equal(new PixelPoint(40, 60), opened[0].Position);
+        Assert.Equal(new Uri("https://game-portal.example/news"), opened[0].FindControl<WebView>("WebView")!.Url);
+        Assert.Equal(new PixelPoint(120, 80), opened[1].Position);
+        Assert.Equal(new Uri("https://boutique.exemple.com"), opened[1].FindControl<WebView>("WebView")!.Url);
+        opened.ForEach(window => window.Close());
     }
 
     [Fact]
