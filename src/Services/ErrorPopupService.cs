@@ -108,8 +108,11 @@ namespace VelvoTor.Services
 
                         messageBox.Content = stackPanel;
 
-                        // Afficher en tant que dialogue
-                        await messageBox.ShowDialog(mainWindow ?? new Window());
+                        // Afficher en tant que dialogue, ou seule tant qu'aucune fenêtre principale n'est visible
+                        if (mainWindow is { IsVisible: true })
+                            await messageBox.ShowDialog(mainWindow);
+                        else
+                            messageBox.Show();
                     }
                 }
                 catch (Exception)

@@ -234,8 +234,8 @@ public static class FileVerificationService
                 }
                 
                 // Calculer le XXHash
-                var fileBytes = await File.ReadAllBytesAsync(localPath);
-                var actualHash = XXHashService.ComputeHash(fileBytes, true);
+                await using var fileStream = File.OpenRead(localPath);
+                var actualHash = await XXHashService.ComputeHashAsync(fileStream, true);
                 
                 if (actualHash != entry.ExpectedHash)
                 {

@@ -292,6 +292,7 @@ namespace VelvoTor.Services
                         // Supprimer le fichier partiel
                         try
                         {
+                            fileStream.Dispose();
                             File.Delete(destination);
                         }
                         catch { }

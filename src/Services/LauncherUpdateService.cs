@@ -76,6 +76,10 @@ public static class LauncherUpdateService
                 return (false, "Impossible de déterminer le chemin de l'exécutable.");
             }
 
+            // Le setup est exécuté tel quel : il ne vient que d'une adresse HTTPS.
+            if (!Uri.TryCreate(update.DownloadUrl, UriKind.Absolute, out var downloadUri) || downloadUri.Scheme != Uri.UriSchemeHttps)
+                return (false, "Adresse de téléchargement non sécurisée.");
+
             var tempSetupPath = Path.Combine(Path.GetTempPath(), $"VelvoTor_setup_{Guid.NewGuid():N}.exe");
 
             LoggingService.Info("Téléchargement du setup v" + update.Version + " depuis " + update.DownloadUrl);

@@ -147,7 +147,7 @@ $xml.LoadXml('<toast launch=""{launchUri}""><visual><binding template=""ToastGen
             // awaited, so failures inside PowerShell are not logged.
             File.WriteAllText(tmp, ps, Encoding.UTF8);
 
-            Process.Start(new ProcessStartInfo
+            using var process = Process.Start(new ProcessStartInfo
             {
                 FileName = "powershell.exe",
                 Arguments = $"-WindowStyle Hidden -NonInteractive -ExecutionPolicy Bypass -File \"{tmp}\"",

@@ -230,12 +230,11 @@ public class DownloadViewModel : ReactiveObject
         
         try
         {
-            // The installed check runs off the UI thread because it may touch the disk; if it
-            // throws, the button falls back to the "check installation" text.
-            await Task.Run(() => {
-                bool isReady = InstallationService.IsServerInstalled(SelectedServer);
-                ButtonText = isReady ? "LANCER LE JEU" : "INSTALLER";
-            });
+            // The installed check runs off the UI thread because it may touch the disk; the button
+            // text is set back on the caller's thread. If the check throws, the button falls back
+            // to the "check installation" text.
+            bool isReady = await Task.Run(() => InstallationService.IsServerInstalled(SelectedServer));
+            ButtonText = isReady ? "LANCER LE JEU" : "INSTALLER";
         }
         catch (Exception)
         {
@@ -263,9 +262,11 @@ public class DownloadViewModel : ReactiveObject
             StatusMessage = "Veuillez sélectionner un serveur.";
             return;
         }
+        // The server clicked for, kept while another may be selected during the verify or install.
+        var server = SelectedServer;
 
         // Server already installed and button says "LANCER LE JEU": verify, repair if needed, then launch
-        if (InstallationService.IsServerInstalled(SelectedServer) && 
+        if (InstallationService.IsServerInstalled(server) && 
             (ButtonText == "LANCER LE JEU" || ButtonText.Contains("LANCER")))
         {
             try
@@ -286,7 +287,7 @@ public class DownloadViewModel : ReactiveObject
                     {
                         ButtonText = $"RÉPARATION ({percentage}%)";
                         // Update Discord RPC for installation
-                        App.DiscordPresence?.SetUpdating(SelectedServer.Name);
+                        App.DiscordPresence?.SetUpdating(server.Name);
                     }
                     else
                     {
@@ -308,7 +309,7 @@ public class DownloadViewModel : ReactiveObject
                 ProgressInfo = "Contrôle d'intégrité...";
                 
                 // Start verification/repair process
-                var result = await InstallationService.UpdateServerAsync(SelectedServer, null, OnProgress);
+                var result = await InstallationService.UpdateServerAsync(server, null, OnProgress);
                 
                 // Launch proceeds on either a reported success or an empty missing-plus-corrupted
                 // list, so a result with Success false but zero listed files still starts the
@@ -324,7 +325,7 @@ public class DownloadViewModel : ReactiveObject
                     Progress = 50; // Set to mid-progress for launch
                     
                     // Launch the game
-                    bool launched = await InstallationService.LaunchGameAsync(SelectedServer, (percentage, stage, details) => {
+                    bool launched = await InstallationService.LaunchGameAsync(server, (percentage, stage, details) => {
                         Progress = percentage;
                         if (stage == "zaap")
                         {
@@ -347,7 +348,7 @@ public class DownloadViewModel : ReactiveObject
                         Progress = 100;
                         
                         // Discord RPC - update to playing
-                        App.DiscordPresence?.SetPlaying(SelectedServer.Name);
+                        App.DiscordPresence?.SetPlaying(server.Name);
                         
                         // The success text stays for three seconds before the button reverts to
                         // "LANCER LE JEU" so the next click goes through the verify-and-launch
@@ -432,7 +433,7 @@ public class DownloadViewModel : ReactiveObject
             
             // Diagnostic failures are swallowed by the catch below; installation continues
             // whatever this call throws.
-            await InstallationService.DiagnoseServerConnectivityAsync(SelectedServer);
+            await InstallationService.DiagnoseServerConnectivityAsync(server);
             
             await Task.Delay(1000); // Brief pause to show diagnostic
         }
@@ -446,10 +447,10 @@ public class DownloadViewModel : ReactiveObject
             ButtonText = "INSTALLATION...";
             StatusMessage = "Installation du client...";
             // Presence shows downloading at 0% before the first progress callback arrives.
-            App.DiscordPresence?.SetDownloading(SelectedServer.Name, 0);
+            App.DiscordPresence?.SetDownloading(server.Name, 0);
             
             // Start installation process
-            var installResult = await InstallationService.InstallServerAsync(SelectedServer, null, (percentage, stage, details) => {
+            var installResult = await InstallationService.InstallServerAsync(server, null, (percentage, stage, details) => {
                 Progress = percentage;
                 // Unlike the verify branch, "downloading" is not handled here and falls to the
                 // stage table, which labels it "TÉLÉCHARGEMENT".
@@ -461,7 +462,7 @@ public class DownloadViewModel : ReactiveObject
                 else if (stage == "installing")
                 {
                     ButtonText = $"INSTALLATION ({percentage}%)";
-                    App.DiscordPresence?.SetDownloading(SelectedServer.Name, percentage);
+                    App.DiscordPresence?.SetDownloading(server.Name, percentage);
                 }
                 else
                 {

@@ -44,6 +44,8 @@ namespace VelvoTor.Views
             }
             catch (Exception)
             {
+                if (DataContext is ViewModels.LoginViewModel vm)
+                    vm.ErrorMessage = "Impossible d'ouvrir le launcher.";
             }
         }
 

@@ -1,3 +1,5 @@
+using System.IO.Hashing;
+using System.Net;
 using System.Text;
 using VelvoTor.Models;
 using VelvoTor.Services;
@@ -93,9 +95,38 @@ public class InstallationTests
     }
 
     [Fact]
-    public void XXHashIsXxh64WithSeedZero()
+    public async Task VerificationHashesAFileOverTwoGigabytes()
     {
-        Assert.Equal("ef46db3751d8e999", XXHashService.ComputeHash(Array.Empty<byte>(), true));
-        Assert.Equal("44BC2CF5AD770999", XXHashService.ComputeHash(Encoding.ASCII.GetBytes("abc"), false));
+        var folder = Directory.CreateTempSubdirectory("large-").FullName;
+        const long size = 1L << 31;
+        using (var file = File.Create(Path.Combine(folder, "data.d2p")))
+            file.SetLength(size);
+        var expected = new XxHash64();
+        var zeros = new byte[1 << 20];
+        for (long done = 0; done < size; done += zeros.Length)
+            expected.Append(zeros);
+        var url = $"http://127.0.0.1:{TestEnvironment.FreePort()}/client/";
+        using var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            await context.Response.OutputStream.WriteAsync(Encoding.ASCII.GetBytes($"data.d2p={expected.GetCurrentHashAsUInt64():x16}={size}\n"));
+            context.Response.Close();
+        });
+
+        var result = await FileVerificationService.VerifyServerFilesAsync(new ServerInfo { Id = "large", UrlWindows = url }, folder);
+
+        Directory.Delete(folder, true);
+        Assert.Empty(result.CorruptedFiles);
+        Assert.Equal(1, result.VerifiedFiles);
+    }
+
+    [Fact]
+    public async Task XXHashIsXxh64WithSeedZero()
+    {
+        Assert.Equal("ef46db3751d8e999", await XXHashService.ComputeHashAsync(new MemoryStream(), true));
+        Assert.Equal("44BC2CF5AD770999", await XXHashService.ComputeHashAsync(new MemoryStream(Encoding.ASCII.GetBytes("abc")), false));
     }
 }

@@ -1,4 +1,5 @@
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using VelvoTor.Services;
 using VelvoTor.ViewModels;
 using Xunit;
@@ -12,9 +13,12 @@ public class ServerListTests
     {
         var portal = TestEnvironment.UsePortal();
         var vm = new DownloadViewModel();
+        var setOffTheUIThread = false;
+        vm.PropertyChanged += (_, e) => setOffTheUIThread |= e.PropertyName == nameof(vm.ButtonText) && !Dispatcher.UIThread.CheckAccess();
 
         await TestEnvironment.WaitUntil(() => !vm.IsLoading && vm.ButtonText == "INSTALLER");
 
+        Assert.False(setOffTheUIThread);
         Assert.Equal(new[] { "ombre", "lumiere" }, vm.ServerInfos.Select(s => s.Id));
         Assert.Same(vm.ServerInfos[0], vm.SelectedServer);
         Assert.True(vm.ShouldShowServerList);

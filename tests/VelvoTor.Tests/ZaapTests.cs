@@ -13,6 +13,7 @@ using Thrift.Transport.Client;
 using VelvoTor.Models;
 using VelvoTor.Services;
 using VelvoTor.Services.Thrift;
+using VelvoTor.ViewModels;
 using VelvoTor.Views;
 using Xunit;
 
@@ -123,6 +124,37 @@ public class ZaapTests
         Assert.Matches(@"session: [0-9a-f]{32}", gameLog);
         Assert.Contains("user: {\"username\":\"joueur\"}", gameLog);
         Assert.Contains($"token: {Token}", gameLog);
+    }
+
+    [AvaloniaFact]
+    public async Task LaunchStartsTheVerifiedServerWhenAnotherIsSelectedMeanwhile()
+    {
+        TestEnvironment.UsePortal();
+        var vm = new DownloadViewModel();
+        await TestEnvironment.WaitUntil(() => !vm.IsLoading && vm.ButtonText == "INSTALLER");
+        var (ombre, lumiere) = (vm.ServerInfos[0], vm.ServerInfos[1]);
+        Assert.True((await InstallationService.InstallServerAsync(ombre, null, null)).Success);
+        var game = Path.Combine(InstallationService.GetInstallPath(ombre), "Dofus.exe");
+        File.SetUnixFileMode(game, File.GetUnixFileMode(game) | UnixFileMode.UserExecute);
+        try
+        {
+            vm.SelectServerCommand.Execute(ombre).Subscribe();
+            await TestEnvironment.WaitUntil(() => vm.ButtonText == "LANCER LE JEU");
+            vm.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(vm.ButtonText) && vm.ButtonText == "VÉRIFICATION...")
+                    vm.SelectedServer = lumiere;
+            };
+
+            vm.InstallCommand.Execute().Subscribe();
+
+            await TestEnvironment.WaitUntil(() => vm.ButtonText is "JEU LANCÉ" or "ERREUR LANCEMENT");
+            Assert.Equal("JEU LANCÉ", vm.ButtonText);
+        }
+        finally
+        {
+            Directory.Delete(InstallationService.GetInstallPath(ombre), true);
+        }
     }
 
     [Fact]
