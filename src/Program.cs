@@ -18,7 +18,7 @@ class Program
         bool createdNew;
         // The Global prefix shares the name across all Windows sessions. createdNew is false when
         // another process already holds it, and ownership is then not granted.
-        _singleInstanceMutex = new System.Threading.Mutex(true, "Global\\VelvoTor_SingleInstance_Mutex", out createdNew);
+        _singleInstanceMutex = new System.Threading.Mutex(true, AppConstants.SingleInstanceMutexName, out createdNew);
         
         if (!createdNew)
         {

@@ -150,7 +150,7 @@ public class DownloadViewModel : ReactiveObject
             }
             
             // Filter out excluded servers
-            servers = servers.Where(s => s.Id != "nyx" && s.Id != "nyxidle_688d26614c3fb").ToList();
+            servers = servers.Where(s => !AppConstants.ExcludedServerIds.Contains(s.Id)).ToList();
             
             LoadingStatusMessage = "Chargement en cours...";
             LoadingProgress = 70;
@@ -191,7 +191,7 @@ public class DownloadViewModel : ReactiveObject
         catch (Exception)
         {
             // Fallback to local servers
-            var localServers = ServerConfig.GetServers().Where(s => s.Id != "nyx" && s.Id != "nyxidle_688d26614c3fb").ToList();
+            var localServers = ServerConfig.GetServers().Where(s => !AppConstants.ExcludedServerIds.Contains(s.Id)).ToList();
             ServerInfos.Clear();
             foreach (var server in localServers)
             {
