@@ -15,10 +15,9 @@ class Program
     public static void Main(string[] args)
     {
         // Empêcher plusieurs instances du launcher
-        bool createdNew;
         // The Global prefix shares the name across all Windows sessions. createdNew is false when
         // another process already holds it, and ownership is then not granted.
-        _singleInstanceMutex = new System.Threading.Mutex(true, AppConstants.SingleInstanceMutexName, out createdNew);
+        _singleInstanceMutex = new System.Threading.Mutex(true, AppConstants.SingleInstanceMutexName, out bool createdNew);
         
         if (!createdNew)
         {

@@ -12,9 +12,7 @@ public class ProgressToWidthConverter : IValueConverter
         {
             // Convertir le pourcentage en largeur réelle
             // value = pourcentage (0-100), parameter = largeur max
-            var calculatedWidth = Math.Max(0, Math.Min(maxWidth, (progress / 100.0) * maxWidth));
-            
-            return calculatedWidth;
+            return Math.Max(0, Math.Min(maxWidth, (progress / 100.0) * maxWidth));
         }
         return 0.0;
     }

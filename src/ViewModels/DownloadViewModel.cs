@@ -541,7 +541,7 @@ public class DownloadViewModel : ReactiveObject
             "zaap" => "Liaison Client..)",
             "completed" => "TERMINÉ",
             "uptodate" => "À JOUR",
-            "error" => $"ERREUR",
+            "error" => "ERREUR",
             _ => $"TRAITEMENT ({percentage}%)"
         };
     }

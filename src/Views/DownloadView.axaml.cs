@@ -46,7 +46,7 @@ public partial class DownloadView : Window
             var hitResult = this.InputHitTest(e.GetPosition(this));
             // Only the exact hit element is checked, so pressing a TextBlock inside a button fails
             // this test and starts a drag.
-            if (hitResult is Button || hitResult is TextBox || hitResult is Avalonia.Controls.ScrollViewer)
+            if (hitResult is Button || hitResult is TextBox || hitResult is ScrollViewer)
             {
                 // Laisser les contrôles gérer leurs propres événements
                 return;
